@@ -155,12 +155,11 @@ public class PlayerHandler : MonoBehaviour
 		RaycastHit hit;
 		for(int i = 0; i<lastIndex; i++) {
 			if(Physics.Linecast(arrayLineDots[i], arrayLineDots[i+1], out hit)) {
-				// After a reset size becomes 0, but this loop keeps its old bound and tests stale
-				// array entries.
 				ResetToLastCheckpoint ();
 				particleEffectCut.transform.position = hit.point;
 				particleEffectCut.GetComponent<ParticleSystem>().Play();
 				Debug.Log("PlayerHandler:TestForCuts: cut by " + hit.collider.name + ", player reset to previous checkpoint");
+				break;
 			}
 			Debug.DrawLine(arrayLineDots[i], arrayLineDots[i+1], Color.red);
 		}
@@ -190,8 +189,8 @@ public class PlayerHandler : MonoBehaviour
 			if(tTarget.tag == "Checkpoint" && distToTarget < 0.5f) {
 				SetNewCheckpoint(tTarget);
 			} else if(tTarget.tag == "End" && distToTarget < 0.5f) {
-				Debug.Log("PlayerHandler:TestForCheckpointProximity: End reached ! preparing to start level " + GAME.game.currentLevel++);
-				GAME.game.LoadLevel(GAME.game.currentLevel++);
+				Debug.Log("PlayerHandler:TestForCheckpointProximity: End reached ! preparing to start level " + (GAME.game.currentLevel+1));
+				GAME.game.LoadLevel(GAME.game.currentLevel+1);
 			}
 		} else {
 			Debug.LogWarning("PlayerHandler:TestForCheckpointProximity: wall listWalls[" + (listWalls.Count-1) + "] doesn't exist");

@@ -42,6 +42,7 @@ public class JobTests
 		Assert.Equal(1, Count("player position reset for main menu"));
 		Near(new Vector3(0, 2, 1), Player.transform.position, 0.001f);
 		Assert.True(Game.isPaused && Game.oMenuMain.activeSelf && Game.oMenuCreditsText.activeSelf);
+		Near(new Vector3(-2, 2.5f, -12), Rig.mainCamera.transform.localPosition, 0.001f);
 		float yaw = Yaw;
 		Run("frames 10");
 		Assert.Equal(yaw - 1.2f, Yaw, 2);

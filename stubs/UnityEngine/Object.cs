@@ -23,7 +23,7 @@ namespace UnityEngine
 
 		// Done at the end of the frame.
 		public static void Destroy(Object obj) => Engine.toDestroy.Add(obj);
-		public static void DontDestroyOnLoad(Object target) => ((target as GameObject) ?? ((Component)target).gameObject).keep = true;
+		public static void DontDestroyOnLoad(Object target) => ((GameObject)target).keep = true;
 
 		public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation) {
 			GameObject copy = Clone(original, null);

@@ -89,8 +89,9 @@ public static class Host
 		far.transform.position = new Vector3(-66, 0, -9);
 		far.GetComponent<BoxCollider>().size = new Vector3(6, 6, 0.2f);
 		// On the Default layer, across the trail from CheckpointStart to Wall3.
-		New("Obstacle", null).AddComponent<BoxCollider>().size = new Vector3(1, 3, 1);
-		GameObject.Find("Obstacle").transform.position = new Vector3(-3.9f, 0, -6.75f);
+		GameObject obstacle = New("Obstacle", null);
+		obstacle.AddComponent<BoxCollider>().size = new Vector3(1, 3, 1);
+		obstacle.transform.position = new Vector3(-3.9f, 0, -6.75f);
 	}
 
 	static GameObject New(string name, GameObject parent, bool kept = false) {

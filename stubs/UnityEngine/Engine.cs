@@ -14,6 +14,7 @@ namespace UnityEngine
 		internal static List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
 		internal static List<Routine> routines = new List<Routine>();
 		internal static List<Object> toDestroy = new List<Object>();
+		static float fixedTime;
 
 		internal class Routine
 		{
@@ -34,7 +35,7 @@ namespace UnityEngine
 		// One frame: scene load, Awake, Start, FixedUpdate, Update, coroutines, then the destroys.
 		public static void Frame() {
 			Time.frameCount++;
-			Time.time += Time.deltaTime;
+			float frameTime = Time.time += Time.deltaTime, frameDelta = Time.deltaTime;
 			SceneManager.LoadPending();
 			for (int i = 0; i < behaviours.Count; i++)
 				if (!behaviours[i].awoken && Live(behaviours[i])) {
@@ -46,10 +47,14 @@ namespace UnityEngine
 					b.started = true;
 					Send(b, "Start");
 				}
-			foreach (string message in new[] { "FixedUpdate", "Update" })
-				foreach (MonoBehaviour b in behaviours.ToArray())
-					if (b.started && Live(b))
-						Send(b, message);
+			// Physics steps of fixedDeltaTime catch up with the frame's time: none, one or several a frame.
+			for (Time.deltaTime = Time.fixedDeltaTime; fixedTime + Time.fixedDeltaTime <= frameTime + 0.0001f; ) {
+				Time.time = fixedTime += Time.fixedDeltaTime;
+				SendAll("FixedUpdate");
+			}
+			Time.time = frameTime;
+			Time.deltaTime = frameDelta;
+			SendAll("Update");
 			foreach (Routine r in routines.ToArray())
 				if (!Live(r.owner) || r.Ready && !r.Step())
 					routines.Remove(r);
@@ -67,13 +72,20 @@ namespace UnityEngine
 			toDestroy.Clear();
 			SceneManager.Clear();
 			Input.Clear();
-			Time.time = 0;
+			Time.time = fixedTime = 0;
+			Time.deltaTime = Time.fixedDeltaTime;
 			Cursor.lockState = CursorLockMode.None;
 			Cursor.visible = true;
 			running = true;
 		}
 
 		static bool Live(MonoBehaviour b) => !b.destroyed && b.gameObject.activeInHierarchy;
+
+		static void SendAll(string message) {
+			foreach (MonoBehaviour b in behaviours.ToArray())
+				if (b.started && Live(b))
+					Send(b, message);
+		}
 
 		static void Send(MonoBehaviour b, string message) {
 			MethodInfo m = b.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
@@ -101,6 +113,7 @@ namespace UnityEngine
 	{
 		public static float time;
 		public static float deltaTime = 0.02f;
+		public static float fixedDeltaTime = 0.02f;
 		public static int frameCount;
 	}
 

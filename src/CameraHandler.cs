@@ -23,6 +23,7 @@ public class CameraHandler : MonoBehaviour
 	public float mouseSensitivityMax = 5;
 	public float mouseSensitivity = 3;
 	private List<Vector3> raycastTargets = new List<Vector3>();
+	private float mouseX, mouseY, mouseScroll; // mouse input since the last physics step
 	
 	void Awake() {
 		InstanceUnicityCheck ();
@@ -40,6 +41,15 @@ public class CameraHandler : MonoBehaviour
 		DontDestroyOnLoad (this.gameObject);
 	}
 	
+	// Mouse input comes each frame, which may run no physics step or several: it is summed here.
+	void Update() {
+		if(!GAME.game.isPaused) {
+			mouseX += Input.GetAxis("Mouse X");
+			mouseY += Input.GetAxis("Mouse Y");
+			mouseScroll += Input.GetAxis("Mouse ScrollWheel");
+		}
+	}
+	
 	public void FixedUpdate() {
 		// Runs in FixedUpdate so the pivot tracks the player, which also moves in FixedUpdate.
 		transform.position = GAME.game.oPlayer.transform.GetChild(0).position;
@@ -51,24 +61,25 @@ public class CameraHandler : MonoBehaviour
 			UpdateCameraZoom();
 		if(GAME.game.displayPauseMenu || GAME.game.currentLevel == 0)
 			UpdateCameraMenu();
+		mouseX = mouseY = mouseScroll = 0;
 	}
 	
 	private void UpdateCameraRotation() {
 		Vector3 r = transform.eulerAngles;
-		r.x += -Input.GetAxis("Mouse Y")*mouseSensitivity;
+		r.x += -mouseY*mouseSensitivity;
 		// Euler x wraps to 0..360, so values above 180 are upward pitch; clamping each half keeps
 		// pitch within plus or minus cameraVerticalLimit.
 		if(r.x > 180)
 			r.x = Mathf.Max(r.x, 360-cameraVerticalLimit);
 		else
 			r.x = Mathf.Min(r.x, cameraVerticalLimit);
-		r.y += Input.GetAxis("Mouse X")*mouseSensitivity;
+		r.y += mouseX*mouseSensitivity;
 		transform.eulerAngles = new Vector3(r.x, r.y, 0);
 	}
 
 	private void UpdateCameraZoom() {
 		// Scrolling one notch of 0.1 moves the target by 0.4, clamped to 0.6..8.
-		zoomTarget = Mathf.Max(zoomMin, Mathf.Min(zoomMax, zoomTarget-Input.GetAxis("Mouse ScrollWheel")*4));
+		zoomTarget = Mathf.Max(zoomMin, Mathf.Min(zoomMax, zoomTarget-mouseScroll*4));
 		// Eases 20% toward the nearer of the chosen zoom and the obstacle limit, so walls win
 		// without a hard snap.
 		zoomCurrent = Mathf.Lerp(zoomCurrent, Mathf.Min(zoomTarget, zoomTargetForced), 0.2f);
@@ -90,10 +101,10 @@ public class CameraHandler : MonoBehaviour
 				RaycastHit hit;
 				Vector3 cameraPosition = mainCamera.transform.GetChild(0).position;
 				if(Physics.Linecast(cameraPosition, transform.position+raycastTargets[i], out hit)) {
-					zoomTargetForced = Mathf.Max(zoomMin, Vector3.Distance(hit.point, transform.position)-0.5f);
+					zoomTargetForced = Mathf.Min(zoomTargetForced, Mathf.Max(zoomMin, Vector3.Distance(hit.point, transform.position)-0.5f));
 				} if(Physics.Linecast(transform.position+raycastTargets[i], cameraPosition, out hit)) {
-					// Keeps the camera 0.5 in front of the hit, never closer than zoomMin.
-					zoomTargetForced = Mathf.Max(zoomMin, Vector3.Distance(hit.point, transform.position)-0.5f);
+					// Keeps the camera 0.5 in front of the nearest hit, never closer than zoomMin.
+					zoomTargetForced = Mathf.Min(zoomTargetForced, Mathf.Max(zoomMin, Vector3.Distance(hit.point, transform.position)-0.5f));
 				}
 			}
 		}

@@ -28,6 +28,7 @@ public class PlayerHandler : MonoBehaviour
 	/// Set after a right click; the next near approach then drops the trailing dot.
 	/// </summary>
 	private bool isReturningToPreviousDot; // to avoid infinite loop when going back to previous dot
+	private bool isLeftClicked, isRightClicked; // clicks since the last physics step
 	
 	// To find targets (walls)
 	private LayerMask lmWalls;
@@ -75,6 +76,14 @@ public class PlayerHandler : MonoBehaviour
 		return new LineTrailRenderer (newLine, lineType, maxDist);
 	}
 	
+	/* A click lasts one frame, which may run no physics step: keep it for the next step */
+	void Update() {
+		if(!GAME.game.isPaused) {
+			isLeftClicked |= Input.GetMouseButtonDown(0);
+			isRightClicked |= Input.GetMouseButtonDown(1);
+		}
+	}
+	
 	/* Check for transform and line updates for player and attach */
 	public void FixedUpdate() {
 		if(!GAME.game.isPaused) {
@@ -89,6 +98,7 @@ public class PlayerHandler : MonoBehaviour
 		playerAttachLine.UpdateLineColor (distanceMax, distanceCurrent);
 		UpdateParticleEffect();
 		UpdateWallCameraCollider ();
+		isLeftClicked = isRightClicked = false;
 	}
 	
 	private void UpdatePosition() {
@@ -101,7 +111,7 @@ public class PlayerHandler : MonoBehaviour
 			if(!IsAlreadyInWallList(targetWall)) {
 				
 				/* Create line dot on click if target is not already in the list & on last hit position */
-				if(Input.GetMouseButtonDown(0)) {
+				if(isLeftClicked) {
 					// The dot goes on the wall being left, not the new target.
 					playerLine.AddDot(listWalls[listWalls.Count-1]);
 					listWalls.Add(targetWall);
@@ -126,7 +136,7 @@ public class PlayerHandler : MonoBehaviour
 		}
 		
 		/* Remove wall/dot on right click, only if not in checkpoint */
-		if(Input.GetMouseButtonDown(1)) {
+		if(isRightClicked) {
 			RemoveLastWall();
 		}
 

@@ -34,6 +34,17 @@ public class JobTests
 	static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.1f) =>
 		Assert.True(Vector3.Distance(expected, actual) < tolerance, expected + " != " + actual);
 	static float Yaw => Rig.transform.eulerAngles.y;
+	static void Box(Vector3 place, float size) {
+		GameObject box = new GameObject("Box");
+		box.AddComponent<BoxCollider>().size = new Vector3(size, size, size);
+		box.transform.position = place;
+	}
+	// At 100 frames a second, a frame without a physics step and then one with it.
+	static void OnAFrameWithoutPhysics(string command) {
+		Time.deltaTime = 0.01f;
+		Run(command, "frames 1");
+		Time.deltaTime = Time.fixedDeltaTime;
+	}
 
 	[Fact]
 	public void BootReachesTheMainMenu() {
@@ -110,15 +121,15 @@ public class JobTests
 	public void CameraFollowsOrbitsAndZooms() {
 		StartLevel();
 		float yaw = Yaw;
-		Run("mouse 5 0");
+		OnAFrameWithoutPhysics("mouse 5 0");
 		Near(Body, Rig.transform.position, 0.001f);
 		Assert.Equal(Mathf.Repeat(yaw + 15, 360), Yaw, 2);
 		Run("mouse 55 0", "scroll -10", "frames 60");
 		Near(new Vector3(-1.6f, 2.4f, -8), Rig.mainCamera.transform.localPosition);
 		Run("scroll 10", "frames 60");
 		Near(new Vector3(-0.12f, 0.18f, -0.6f), Rig.mainCamera.transform.localPosition);
-		Run("key escape", "mouse 5 0");
-		Assert.Equal(Mathf.Repeat(yaw + 180 - 0.12f, 360), Yaw, 2);
+		Run("key escape", "mouse 5 0", "frames 1");
+		Assert.Equal(Mathf.Repeat(yaw + 180 - 0.24f, 360), Yaw, 2);
 	}
 
 	[Fact]
@@ -137,6 +148,14 @@ public class JobTests
 		StartLevel();
 		Run("mouse 60 0", "frames 60");
 		Assert.Equal(-3, Rig.mainCamera.transform.localPosition.z, 2);
+		// A near box on the first offset's line and a farther one on the last's: the nearer holds.
+		Vector3 camera = Rig.mainCamera.transform.position, pivot = Rig.transform.position;
+		Vector3 near = Vector3.Lerp(camera, pivot + new Vector3(0.5f, 0, 0), 0.5f);
+		Box(near, 0.1f);
+		Box(Vector3.Lerp(camera, pivot + new Vector3(0, 0.5f, 0), 0.3f), 0.1f);
+		Run("frames 1");
+		float z = -3 + 0.2f * (3.5f - Vector3.Distance(near, pivot));
+		Assert.InRange(Rig.mainCamera.transform.localPosition.z, z - 0.03f, z + 0.03f);
 		Run("mouse -60 0", "frames 60");
 		Assert.True(Rig.mainCamera.transform.localPosition.z > -1.5f);
 	}
@@ -151,7 +170,7 @@ public class JobTests
 		Assert.Equal(0.2f, cursor.color.r, 4);
 		Run("mouse -33 0", "frames 20");
 		Assert.Equal(Color.green, cursor.color);
-		Run("click left");
+		OnAFrameWithoutPhysics("click left");
 		Assert.Equal(1, Count("wall added, count=2"));
 		Assert.Equal(2, Trail.positionCount);
 		Near(Spot(180), Player.arrayLineDots[0]);
@@ -205,11 +224,8 @@ public class JobTests
 		Run("frames 60");
 		Attach("-15 0");
 		Run("frames 60");
-		foreach (Vector3 place in new[] { (Spot(180) + Spot(135)) * 0.5f, (Spot(135) + Spot(90)) * 0.5f }) {
-			GameObject box = new GameObject("Box");
-			box.AddComponent<BoxCollider>();
-			box.transform.position = place;
-		}
+		foreach (Vector3 place in new[] { (Spot(180) + Spot(135)) * 0.5f, (Spot(135) + Spot(90)) * 0.5f })
+			Box(place, 1);
 		Run("frames 1");
 		Assert.Equal(1, Count("cut by Box"));
 		Near((Spot(180) + Spot(135)) * 0.5f, Player.particleEffectCut.transform.position, 0.8f);

@@ -7,12 +7,12 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// One test a job of shared/jobs.md, then the rules they rest on; each starts from the example's boot.
-public class JobTests
+// One test a feature of the game, then the rules the features rest on; each starts from the example's boot.
+public class GameTests
 {
 	readonly StringWriter log = new StringWriter();
 
-	public JobTests() {
+	public GameTests() {
 		Console.SetOut(log);
 		Host.Boot();
 	}
